@@ -1,4 +1,6 @@
 using HarmonyLib;
+using Hazel;
+using Reactor.Networking.Attributes;
 using Reactor.Networking.Rpc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -97,6 +99,28 @@ public static class BotonInfectar
         if (!ParasitoState.PuedeInfectar() || _objetivo == null) return;
 
         Rpc<InfectarRpc>.Instance.Send(PlayerControl.LocalPlayer, _objetivo.PlayerId, true);
+    }
+}
+
+// Los RPC que solo llevan el id de un jugador.
+public abstract class RpcDeJugador : PlayerCustomRpc<ParasitoPlugin, byte>
+{
+    protected RpcDeJugador(ParasitoPlugin plugin, uint id) : base(plugin, id) { }
+
+    public override void Write(MessageWriter writer, byte jugador) => writer.Write(jugador);
+    public override byte Read(MessageReader reader) => reader.ReadByte();
+}
+
+// El Parasito le dice a todos a quien infecto, y arranca su cooldown.
+[RegisterCustomRpc(1)]
+public class InfectarRpc : RpcDeJugador
+{
+    public InfectarRpc(ParasitoPlugin plugin, uint id) : base(plugin, id) { }
+
+    public override void Handle(PlayerControl innerNetObject, byte objetivo)
+    {
+        ParasitoState.InfectedId = objetivo;
+        ParasitoState.Cooldown = ParasitoState.CooldownConfigurado;
     }
 }
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using AmongUs.GameOptions;
 using HarmonyLib;
+using Hazel;
+using Reactor.Networking.Attributes;
 using Reactor.Networking.Rpc;
 using Reactor.Utilities;
 using UnityEngine;
@@ -78,5 +80,28 @@ public static class SelectRolesPatch
         }
 
         return null;
+    }
+}
+
+// El host le dice a todos quien es el Parasito y con que cooldown se juega.
+[RegisterCustomRpc(0)]
+public class AsignarRolRpc : PlayerCustomRpc<ParasitoPlugin, AsignarRolRpc.Data>
+{
+    public AsignarRolRpc(ParasitoPlugin plugin, uint id) : base(plugin, id) { }
+
+    public readonly record struct Data(byte ParasiteId, int Cooldown);
+
+    public override void Write(MessageWriter writer, Data data)
+    {
+        writer.Write(data.ParasiteId);
+        writer.Write(data.Cooldown);
+    }
+
+    public override Data Read(MessageReader reader) => new(reader.ReadByte(), reader.ReadInt32());
+
+    public override void Handle(PlayerControl innerNetObject, Data data)
+    {
+        ParasitoState.ParasiteId = data.ParasiteId;
+        ParasitoState.CooldownConfigurado = data.Cooldown;
     }
 }

@@ -1,4 +1,5 @@
 using HarmonyLib;
+using Reactor.Networking.Attributes;
 using Reactor.Networking.Rpc;
 using Reactor.Utilities;
 using Reactor.Utilities.Extensions;
@@ -66,6 +67,20 @@ public static class ExiledPatch
             PetId = o.PetId,
             NamePlateId = o.NamePlateId,
         };
+}
+
+// El host avisa a todos que el traspaso ya se hizo: queda usado y sin infectado, como en su maquina.
+[RegisterCustomRpc(2)]
+public class TraspasoRpc : RpcDeJugador
+{
+    public TraspasoRpc(ParasitoPlugin plugin, uint id) : base(plugin, id) { }
+
+    public override void Handle(PlayerControl innerNetObject, byte parasito)
+    {
+        ParasitoState.YaSeTraspaso = true;
+        ParasitoState.InfectedId = ParasitoState.Nadie;
+        ParasitoState.Cooldown = 0f;
+    }
 }
 
 // Cambia el texto de la expulsion cuando echan al Parasito con un infectado vivo.
