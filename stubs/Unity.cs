@@ -71,7 +71,7 @@ namespace UnityEngine
     public class Behaviour : Component { public bool enabled = true; }
     public class MonoBehaviour : Behaviour { }
     public class Sprite : Object { }
-    public struct Color { public float r, g, b, a; }
+    public struct Color { }
 
     public class Transform : Component
     {
