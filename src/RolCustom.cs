@@ -55,8 +55,6 @@ public static class RegistrarRolPatch
 {
     public static void Postfix(RoleManager __instance)
     {
-        if (!ParasitoPlugin.Habilitado.Value) return;
-
         if (RolCustom.BuscarEnLista(__instance, RolCustom.Tipo) != null) return;
 
         RoleBehaviour impostor = RolCustom.BuscarEnLista(__instance, RoleTypes.Impostor);
@@ -111,7 +109,10 @@ public static class RegistrarRolPatch
         __instance.AllRoles.Add(role);
 
         RolCustom.Behaviour = role;
-        RolCustom.AsegurarOpciones();
+
+        // Lo registro aunque este apagado: el que reparte es el host y los demas tienen que
+        // conocer el rol. Apagado solo no lo agrego a las opciones de la sala.
+        if (ParasitoPlugin.Habilitado.Value) RolCustom.AsegurarOpciones();
 
         Logger<ParasitoPlugin>.Info("Rol Parasito registrado en AllRoles.");
     }

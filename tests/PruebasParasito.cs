@@ -75,7 +75,7 @@ public class Registro : Partida
     }
 
     [Fact]
-    public void NoSeRegistraDosVecesNiApagadoNiSinImpostorBase()
+    public void NoSeRegistraDosVecesNiSinImpostorBaseYApagadoNoSaleEnLaSala()
     {
         Jugar("empezar");
         RoleManager.Instance.Awake();
@@ -87,8 +87,9 @@ public class Registro : Partida
         Assert.DoesNotContain(RoleManager.Instance.AllRoles, r => r.Role == RolCustom.Tipo);
 
         sala = new Sala();
-        Assert.Empty(Jugar("config Habilitado false", "empezar"));
-        Assert.DoesNotContain(RoleManager.Instance.AllRoles, r => r.Role == RolCustom.Tipo);
+        // Apagado en esta maquina igual lo conoce, por si el host lo reparte.
+        Assert.Contains("Rol Parasito registrado", Jugar("config Habilitado false", "empezar"));
+        Assert.Equal(0, GameOptionsManager.Instance.CurrentGameOptions.RoleOptions.GetNumPerGame(RolCustom.Tipo));
     }
 }
 
