@@ -79,7 +79,7 @@ public static class MunecosPatch
             return;
         }
 
-        PlayerControl lel = null;
+        PlayerControl muneco = null;
         // Donde estoy parando, para encontrar el que revienta.
         string paso = "inicio";
 
@@ -91,14 +91,14 @@ public static class MunecosPatch
             if (original == null) { Log("PlayerPrefab es null"); return; }
 
             paso = "instantiate";
-            lel = Object.Instantiate(original);
+            muneco = Object.Instantiate(original);
 
             // Tiene que ser un id libre de verdad, y no el ultimo que entro: el array es fijo
             // en 127 ids y termina el juego si pido uno que no esta libre.
             paso = "id";
             sbyte id = GameData.Instance.GetAvailableId();
-            if (id < 0) { Log("no quedan ids libres"); Object.Destroy(lel.gameObject); return; }
-            lel.PlayerId = (byte)id;
+            if (id < 0) { Log("no quedan ids libres"); Object.Destroy(muneco.gameObject); return; }
+            muneco.PlayerId = (byte)id;
 
             paso = "clientdata";
             var datosMios = AmongUsClient.Instance.GetClientFromCharacter(yo);
@@ -112,30 +112,30 @@ public static class MunecosPatch
                 datosMios != null ? datosMios.PlatformData : null,
                 1u, "", "");
 
-            datosFalsos.Character = lel;
+            datosFalsos.Character = muneco;
 
             paso = "addplayer";
-            GameData.Instance.AddPlayer(lel, datosFalsos);
+            GameData.Instance.AddPlayer(muneco, datosFalsos);
 
             paso = "spawn";
-            AmongUsClient.Instance.Spawn(lel, -2, InnerNet.SpawnFlags.None);
+            AmongUsClient.Instance.Spawn(muneco, -2, InnerNet.SpawnFlags.None);
 
             paso = "posicion";
-            lel.transform.position = yo.transform.position + new Vector3(0.6f + _creados * 0.5f, 0f, 0f);
+            muneco.transform.position = yo.transform.position + new Vector3(0.6f + _creados * 0.5f, 0f, 0f);
 
             // Si no, la NetworkTransform lo replica a su lado y lo manda de vuelta a donde estaba.
-            lel.NetTransform.enabled = false;
+            muneco.NetTransform.enabled = false;
 
             paso = "apariencia";
-            lel.SetName("Bot " + (_creados + 1));
-            lel.SetColor((_creados + 1) % 12);
+            muneco.SetName("Bot " + (_creados + 1));
+            muneco.SetColor((_creados + 1) % 12);
 
             // Tiene que ser tripulante para estar en la lista de infectables.
             paso = "rol";
-            DestroyableSingleton<RoleManager>.Instance.SetRole(lel, RoleTypes.Crewmate);
+            DestroyableSingleton<RoleManager>.Instance.SetRole(muneco, RoleTypes.Crewmate);
 
             _creados++;
-            Log($"muñeco {_creados} creado (id {lel.PlayerId})");
+            Log($"muñeco {_creados} creado (id {muneco.PlayerId})");
 
             // El mensajito del centro de la pantalla. El popup grande se traba si uno le
             // aprieta boton seguido, y no siempre se puede leer.
@@ -146,7 +146,7 @@ public static class MunecosPatch
         catch (System.Exception e)
         {
             Log($"reventó en el paso '{paso}': {e}");
-            if (lel != null) Object.Destroy(lel.gameObject);
+            if (muneco != null) Object.Destroy(muneco.gameObject);
         }
     }
 
