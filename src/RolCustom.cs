@@ -66,7 +66,7 @@ public static class RegistrarRolPatch
         }
 
         // De este otro rol de impostor le tomo los iconos.
-        RoleBehaviour saboteador = RolCustom.BuscarEnLista(__instance, RoleTypes.Viper);
+        RoleBehaviour vibora = RolCustom.BuscarEnLista(__instance, RoleTypes.Viper);
 
         if (RolCustom.Nombre == default)
         {
@@ -99,11 +99,11 @@ public static class RegistrarRolPatch
         role.DefaultGhostRole = RoleTypes.ImpostorGhost;
         role.NameColor = impostor.NameColor;
 
-        if (saboteador != null)
+        if (vibora != null)
         {
-            role.RoleIconSolid = saboteador.RoleIconSolid;
-            role.RoleIconWhite = saboteador.RoleIconWhite;
-            role.RoleScreenshot = saboteador.RoleScreenshot;
+            role.RoleIconSolid = vibora.RoleIconSolid;
+            role.RoleIconWhite = vibora.RoleIconWhite;
+            role.RoleScreenshot = vibora.RoleScreenshot;
         }
 
         __instance.AllRoles.Add(role);
